@@ -1,0 +1,121 @@
+using System;
+using System.Collections.Generic;
+using System.Runtime.InteropServices;
+
+public partial class ConstantFolder
+{
+    private sealed partial class PointerValueReader : ValueReader
+    {
+        public override byte ReadByte()
+        {
+            byte value = Marshal.ReadByte(address);
+            return value;
+        }
+        public override double ReadDouble()
+        {
+            // Reads the 8 raw bytes as an integer and reinterprets the bit pattern as a double;
+            // there is no numeric conversion.
+            double value = BitConverter.ToDouble(BitConverter.GetBytes(Marshal.ReadInt64(this.address)), 0);
+            return value;
+        }
+        public override float ReadSingle()
+        {
+            // Same bit reinterpretation as ReadDouble, using 4 bytes.
+            float value = BitConverter.ToSingle(BitConverter.GetBytes(Marshal.ReadInt32(this.address)), 0);
+            return value;
+        }
+        public override uint ReadUInt32()
+        {
+            uint value = (uint)Marshal.ReadInt32(address);
+            return value;
+        }
+        public override ulong ReadUInt64()
+        {
+            ulong value = (ulong)Marshal.ReadInt64(address);
+            return value;
+        }
+        public override ushort ReadUInt16()
+        {
+            ushort value = (ushort)Marshal.ReadInt16(address);
+            return value;
+        }
+        public override char ReadChar()
+        {
+            // Reads a 2-byte UTF-16 code unit; no encoding is applied.
+            char value = (char)Marshal.ReadInt16(address);
+            return value;
+        }
+        public override IntPtr ReadIntPtr()
+        {
+            long value;
+            // Reads 8 bytes on a 64-bit process and 4 bytes on a 32-bit one. A 32-bit read is
+            // sign-extended, so 0xFFFFFFFF gives -1.
+            if (IntPtr.Size != 4) {
+                value = Marshal.ReadInt64(this.address);
+            } else {
+                value = Convert.ToInt64(Marshal.ReadInt32(this.address));
+            }
+            return new IntPtr(value);
+        }
+        public override UIntPtr ReadUIntPtr()
+        {
+            long value;
+            if (IntPtr.Size != 4) {
+                value = Marshal.ReadInt64(this.address);
+            } else {
+                // Casting to uint first zero-extends, so 0xFFFFFFFF stays 4294967295 instead of
+                // becoming negative.
+                value = (uint)Marshal.ReadInt32(this.address);
+            }
+            return new UIntPtr((ulong)value);
+        }
+    }
+    private sealed partial class Chunk
+    {
+        #region メンバ変数
+        private byte kind;
+        private int offset;
+        private int length;
+        #endregion
+        public byte GetKind() { return this.kind; }
+        public int GetOffset() { return this.offset; }
+        public int GetLength() { return this.length; }
+    }
+    private sealed class ChunkTable
+    {
+        #region メンバ変数
+        private int firstOffset;
+        private int lastOffset;
+        private List<Chunk> chunks;
+        #endregion
+        public int GetFirstOffset() { return this.firstOffset; }
+        public int GetLastOffset() { return this.lastOffset; }
+        public List<Chunk> GetChunks() { return this.chunks; }
+        /// <summary>
+        /// Orders by first offset ascending; on a tie the operands are swapped so the larger last
+        /// offset sorts first, putting the wider range ahead. A null argument sorts before this
+        /// table.
+        /// </summary>
+        public int CompareRange(ChunkTable other) {
+            // 比較用変数
+            int cf;
+            if (other == null) {
+                return 1;
+            }
+            cf = this.firstOffset.CompareTo(other.GetFirstOffset());
+            if ((cf == 0)) {
+                // Reversed comparison: other's last offset against this one's, so a table ending
+                // later compares as smaller.
+                cf = ((int)(other.GetLastOffset()).CompareTo((this.lastOffset)));
+            }
+            return cf;
+        }
+        public void AddChunk(
+            byte kind, 
+            int offset, 
+            int length) {
+            (this.chunks).Add((new Chunk(kind, offset, length)));
+        }
+    }
+    internal delegate void WorkCallback();
+}
