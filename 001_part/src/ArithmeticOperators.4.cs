@@ -15,50 +15,50 @@ public partial class ArithmeticOperators
 
     private sealed partial class PointerAccessor : ArithmeticOperators.AccessorBase
     {
-        public override short ReadInt16()
+        public override short AsInt16()
         {
             return Marshal.ReadInt16(address);
         }
 
-        public override int ReadInt32()
+        public override int AsInt32()
         {
             return Marshal.ReadInt32(this.address);
         }
 
-        public override long ReadInt64()
+        public override long AsInt64()
         {
             return Marshal.ReadInt64(this.address);
         }
 
-        public override char ReadChar()
+        public override char AsChar()
         {
             // A char is read as one 16-bit UTF-16 code unit.
             return (char)Marshal.ReadInt16(this.address);
         }
 
-        public override byte ReadByte()
+        public override byte AsByte()
         {
             return Marshal.ReadByte(this.address);
         }
 
-        public override ushort ReadUInt16()
+        public override ushort AsUInt16()
         {
             short result = Marshal.ReadInt16(this.address);
             // The cast keeps the bit pattern, so -1 reads as 65535.
             return (ushort)result;
         }
 
-        public override uint ReadUInt32()
+        public override uint AsUInt32()
         {
             return (uint)Marshal.ReadInt32(this.address);
         }
 
-        public override ulong ReadUInt64()
+        public override ulong AsUInt64()
         {
             return (ulong)Marshal.ReadInt64(this.address);
         }
 
-        public override float ReadSingle()
+        public override float AsSingle()
         {
             // The four raw bytes are reread as an IEEE single in the machine's byte order, with no
             // numeric conversion.
@@ -67,13 +67,13 @@ public partial class ArithmeticOperators
             return BitConverter.ToSingle(bytes, 0);
         }
 
-        public override double ReadDouble()
+        public override double AsDouble()
         {
             long value = Marshal.ReadInt64(this.address);
             return BitConverter.ToDouble(BitConverter.GetBytes(value), 0);
         }
 
-        public override IntPtr ReadIntPtr()
+        public override IntPtr AsNativeInt()
         {
             long value;
             if (IntPtr.Size == 4)
@@ -89,7 +89,7 @@ public partial class ArithmeticOperators
             return new IntPtr(value);
         }
 
-        public override UIntPtr ReadUIntPtr()
+        public override UIntPtr AsNativeUInt()
         {
             long value;
             // Pointer width follows the running process: 4 bytes in a 32-bit process, 8 in a

@@ -120,7 +120,7 @@ public partial class ArithmeticOperators
                     var rhsValue = (isUnsigned ? rhs.Unwrap() : rhs).AsSingle();
 
                     var value = lhsValue - rhsValue;
-                    return new FloatValue(value);
+                    return new SingleValue(value);
                 }
             case TypeCode.Double:
                 {
@@ -192,7 +192,7 @@ public partial class ArithmeticOperators
                     var rhsValue = (isUnsigned ? rhs.Unwrap() : rhs).AsSingle();
 
                     var value = lhsValue * rhsValue;
-                    return new FloatValue(value);
+                    return new SingleValue(value);
                 }
             case TypeCode.Double:
                 {
@@ -266,7 +266,7 @@ public partial class ArithmeticOperators
                     var rhsValue = (isUnsigned ? rhs.Unwrap() : rhs).AsSingle();
 
                     var value = lhsValue / rhsValue;
-                    return new FloatValue(value);
+                    return new SingleValue(value);
                 }
             case TypeCode.Double:
                 {

@@ -1,6 +1,6 @@
 using System;
 
-public partial class ConstantFolder
+public partial class ArithmeticOperators
 {
     private sealed partial class Int32Value : ValueBase
     {

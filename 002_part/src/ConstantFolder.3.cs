@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 
-public partial class ConstantFolder
+public partial class ArithmeticOperators
 {
     private sealed partial class PointerValueReader : ValueReader
     {

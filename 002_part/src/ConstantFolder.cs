@@ -1,10 +1,10 @@
 using System;
 
-public partial class ConstantFolder
+public partial class ArithmeticOperators
 {
     private BoxedValue FoldBitwiseOr(BoxedValue left, BoxedValue right)
     {
-        switch (bi(left, right))
+        switch (GetOperandTypeCode(left, right))
         {
             case TypeCode.Int32:
                 return new Int32Value(left.ToInt32() | right.ToInt32());
@@ -23,7 +23,7 @@ public partial class ConstantFolder
 
     private BoxedValue FoldBitwiseAnd(BoxedValue left, BoxedValue right)
     {
-        switch (bi(left, right))
+        switch (GetOperandTypeCode(left, right))
         {
             case TypeCode.Int32:
                 return new Int32Value(left.ToInt32() & right.ToInt32());
@@ -52,8 +52,8 @@ public partial class ConstantFolder
         // otherwise a non-null right gives -1 and a null right gives 1.
         if (leftType == TypeCode.Object || rightType == TypeCode.Object)
         {
-            object leftObject = left.__n57898079217bbafa9588a656();
-            object rightObject = right.__n57898079217bbafa9588a656();
+            object leftObject = left.ToObject();
+            object rightObject = right.ToObject();
             if (leftObject == rightObject)
             {
                 return 0;

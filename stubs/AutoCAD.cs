@@ -1,0 +1,25 @@
+// Stand-in for the CAD host's namespaces that 001_part/src/ArithmeticOperators.4.cs imports.
+// The host program is not part of this library and nothing here calls it; these declarations
+// only let the imports resolve.
+namespace Autodesk.AutoCAD.DatabaseServices
+{
+}
+
+namespace Autodesk.AutoCAD.Runtime
+{
+}
+
+namespace Autodesk.AutoCAD.Geometry
+{
+}
+
+namespace Autodesk.AutoCAD.ApplicationServices
+{
+    internal class Application
+    {
+    }
+}
+
+namespace Autodesk.AutoCAD.EditorInput
+{
+}
