@@ -196,4 +196,16 @@ public class ExecuteTests
         Assert.Throws<InvalidOperationException>(() => this.Run(OpCodes.Sub, "text", 1));
         Assert.Throws<InvalidOperationException>(() => this.Run(OpCodes.Add, 1, 2));
     }
+
+    [Fact]
+    public void RemainderAndCheckedConversionsReadTheWholeValue()
+    {
+        if (IntPtr.Size == 8)
+        {
+            Assert.Equal(5L, this.Run(OpCodes.Rem, 5, new IntPtr(4294967299)));
+        }
+        Assert.Equal(7L, this.Run(OpCodes.Conv_Ovf_U8, 7));
+        Assert.Equal(4294967295L, this.Run(OpCodes.Conv_Ovf_U8_Un, -1));
+        Assert.Throws<OverflowException>(() => this.Run(OpCodes.Conv_Ovf_U2_Un, 0x100000005L));
+    }
 }

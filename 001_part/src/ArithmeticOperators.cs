@@ -283,9 +283,9 @@ public partial class ArithmeticOperators
 
     private IDynamicValue Remainder(IDynamicValue lhs, IDynamicValue rhs, bool isUnsigned)
     {
-        // Unlike the other operators, the type comes from the left operand alone, and only integer
-        // types are supported; floating or pointer operands throw InvalidOperationException.
-        var operandType = lhs.GetTypeCode();
+        // Only integer types are supported; floating or pointer operands throw
+        // InvalidOperationException.
+        var operandType = GetOperandTypeCode(lhs, rhs);
         switch (operandType)
         {
             case TypeCode.Int32:

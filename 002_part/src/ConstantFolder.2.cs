@@ -73,13 +73,11 @@ public partial class ArithmeticOperators
                         return (long)(uint)this.intValue;
                     else
                         return (long)this.intValue;
-                // The result is boxed as uint rather than ulong, so a caller unboxing it as ulong
-                // gets an InvalidCastException even though the value fits.
                 case TypeCode.UInt64:
                     if (bIsUnsigned)
-                        return (uint)this.intValue;
+                        return (ulong)(uint)this.intValue;
                     else
-                        return checked((uint)this.intValue);
+                        return checked((ulong)this.intValue);
                 case TypeCode.Double:
                     if (bIsUnsigned)
                         return (double)(uint)this.intValue;
@@ -235,10 +233,8 @@ public partial class ArithmeticOperators
                     else
                         return checked((short)this.longValue);
                 case TypeCode.UInt16:
-                    // Unsigned mode casts through uint, dropping the high 32 bits before the
-                    // checked narrowing, so 0x100000005 gives 5 rather than an overflow.
                     if (bIsUnsigned)
-                        return checked((ushort)(uint)this.longValue);
+                        return checked((ushort)(ulong)this.longValue);
                     else
                         return checked((ushort)this.longValue);
                 case TypeCode.Int32:
