@@ -11,9 +11,11 @@ public partial class ArithmeticOperators
 	private TypeCode GetOperandTypeCode(ArithmeticOperators.IDynamicValue lhs, ArithmeticOperators.IDynamicValue rhs)
 	{
 		TypeCode pointerType = IntPtr.Size == 4 ? TypeCode.UInt32 : TypeCode.UInt64;
+		TypeCode lhsType = lhs.GetTypeCode();
+		TypeCode rhsType = rhs.GetTypeCode();
 		foreach (TypeCode typeCode in new TypeCode[] { pointerType, TypeCode.Double, TypeCode.Single, TypeCode.Int64, TypeCode.Int32 })
 		{
-			if (lhs.GetTypeCode() == typeCode || rhs.GetTypeCode() == typeCode)
+			if (lhsType == typeCode || rhsType == typeCode)
 			{
 				return typeCode;
 			}
