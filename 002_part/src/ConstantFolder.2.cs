@@ -101,12 +101,11 @@ public partial class ArithmeticOperators
             return TypeCode.Int64;
         }
         /// <summary>
-        /// Returns an unsigned copy holding the same 64 bits, so -1 becomes 18446744073709551615
-        /// (ulong.MaxValue) rather than a long copy; Clone below keeps the signed type.
+        /// Returns a copy holding the same signed value, like Clone below.
         /// </summary>
         public override BoxedValue ToValueCopy()
         {
-            return new UInt64Value((ulong)this.longValue);
+            return new Int64Value(this.longValue);
         }
         public override BoxedValue Clone()
         {
