@@ -30,10 +30,7 @@ public partial class ArithmeticOperators
         {
             return this.Clone();
         }
-        public virtual object ConvertTo(Type conversionType, bool bIsUnsigned)
-        {
-            throw new ArgumentException();
-        }
+        public abstract object ConvertTo(Type conversionType, bool bIsUnsigned);
         IDynamicValue IDynamicValue.Clone()
         {
             return this.Clone();
