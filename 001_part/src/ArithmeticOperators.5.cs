@@ -3,6 +3,8 @@ using System.Reflection;
 
 public partial class ArithmeticOperators
 {
+	private static readonly TypeCode[] operandTypeOrder = new TypeCode[] { IntPtr.Size == 4 ? TypeCode.UInt32 : TypeCode.UInt64, TypeCode.Double, TypeCode.Single, TypeCode.Int64, TypeCode.Int32 };
+
 	/// <summary>
 	/// The operand type of a binary operator: the pointer code (UInt32 in a 4-byte process, UInt64
 	/// in an 8-byte one) when either side has it, else the widest present of Double, Single, Int64
@@ -10,10 +12,9 @@ public partial class ArithmeticOperators
 	/// </summary>
 	private TypeCode GetOperandTypeCode(ArithmeticOperators.IDynamicValue lhs, ArithmeticOperators.IDynamicValue rhs)
 	{
-		TypeCode pointerType = IntPtr.Size == 4 ? TypeCode.UInt32 : TypeCode.UInt64;
 		TypeCode lhsType = lhs.GetTypeCode();
 		TypeCode rhsType = rhs.GetTypeCode();
-		foreach (TypeCode typeCode in new TypeCode[] { pointerType, TypeCode.Double, TypeCode.Single, TypeCode.Int64, TypeCode.Int32 })
+		foreach (TypeCode typeCode in ArithmeticOperators.operandTypeOrder)
 		{
 			if (lhsType == typeCode || rhsType == typeCode)
 			{
