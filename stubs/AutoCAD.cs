@@ -1,6 +1,6 @@
-// Stand-in for the CAD host's namespaces that 001_part/src/ArithmeticOperators.4.cs imports.
-// The host program is not part of this library and nothing here calls it; these declarations
-// only let the imports resolve.
+// Stand-in for the CAD host's namespaces that ArithmeticOperators.PointerReadsAndSegments.cs
+// imports. The host program is not part of this library and nothing here calls it; these
+// declarations only let the imports resolve.
 namespace Autodesk.AutoCAD.DatabaseServices
 {
 }

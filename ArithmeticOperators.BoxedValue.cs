@@ -3,7 +3,7 @@ using System;
 public partial class ArithmeticOperators
 {
     /// <summary>
-    /// A value of part 002; it meets IDynamicValue by forwarding each As* read to its To* member.
+    /// A number value; it meets IDynamicValue by forwarding each As* read to its To* member.
     /// </summary>
     private abstract class BoxedValue : IDynamicValue
     {
