@@ -271,9 +271,9 @@ public partial class ArithmeticOperators
 			return this.pointer.ToPointer();
 		}
 
-		public override object ConvertTo(Type targetType, bool option)
+		public override object ConvertTo(Type targetType, bool isUnsigned)
 		{
-			return this.inner.ConvertTo(targetType, option);
+			return this.inner.ConvertTo(targetType, isUnsigned);
 		}
 	}
 
@@ -402,9 +402,9 @@ public partial class ArithmeticOperators
 			return this.pointer.ToPointer();
 		}
 
-		public override object ConvertTo(Type targetType, bool option)
+		public override object ConvertTo(Type targetType, bool isUnsigned)
 		{
-			return this.inner.ConvertTo(targetType, option);
+			return this.inner.ConvertTo(targetType, isUnsigned);
 		}
 	}
 
@@ -562,9 +562,9 @@ public partial class ArithmeticOperators
 			return new UIntPtr(this.AsUInt32());
 		}
 
-		public override object ConvertTo(Type targetType, bool option)
+		public override object ConvertTo(Type targetType, bool isUnsigned)
 		{
-			return this.inner.ConvertTo(targetType, option);
+			return this.inner.ConvertTo(targetType, isUnsigned);
 		}
 	}
 

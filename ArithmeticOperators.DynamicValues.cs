@@ -68,7 +68,7 @@ public partial class ArithmeticOperators
 
 		void* AsPointer();
 
-		object ConvertTo(Type targetType, bool option);
+		object ConvertTo(Type targetType, bool isUnsigned);
 	}
 
 	private abstract class NumericValueBase : ArithmeticOperators.IDynamicValue
@@ -166,7 +166,7 @@ public partial class ArithmeticOperators
 			return this.AsNativeInt().ToPointer();
 		}
 
-		public virtual object ConvertTo(Type targetType, bool option)
+		public virtual object ConvertTo(Type targetType, bool isUnsigned)
 		{
 			return Convert.ChangeType(this.GetValue(), targetType);
 		}

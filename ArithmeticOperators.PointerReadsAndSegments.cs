@@ -160,28 +160,28 @@ public partial class ArithmeticOperators
             return this.end;
         }
 
-        public int CompareToRegion(ArithmeticOperators.SegmentList e)
+        public int CompareToRegion(ArithmeticOperators.SegmentList other)
         {
-            if (e == null)
+            if (other == null)
             {
                 // A null region sorts before every non-null one.
                 return 1;
             }
 
-            int result = this.start.CompareTo(e.Start());
+            int result = this.start.CompareTo(other.Start());
             if (result == 0)
             {
                 // On equal starts the operands swap, so the longer region (larger end) sorts
                 // first; unequal starts sort ascending.
-                result = e.End().CompareTo(this.end);
+                result = other.End().CompareTo(this.end);
             }
             return result;
         }
 
-        public void AddSegment(byte e, int cad, int cas)
+        public void AddSegment(byte kind, int offset, int length)
         {
             // Segments are kept in the order they are added; nothing sorts or merges them here.
-            this.segments.Add(new ArithmeticOperators.Segment(e, cad, cas));
+            this.segments.Add(new ArithmeticOperators.Segment(kind, offset, length));
         }
 
 

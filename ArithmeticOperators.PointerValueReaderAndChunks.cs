@@ -98,17 +98,17 @@ public partial class ArithmeticOperators
         /// </summary>
         public int CompareRange(ChunkTable other) {
             // 比較用変数
-            int cf;
+            int result;
             if (other == null) {
                 return 1;
             }
-            cf = this.firstOffset.CompareTo(other.GetFirstOffset());
-            if ((cf == 0)) {
+            result = this.firstOffset.CompareTo(other.GetFirstOffset());
+            if ((result == 0)) {
                 // Reversed comparison: other's last offset against this one's, so a table ending
                 // later compares as smaller.
-                cf = ((int)(other.GetLastOffset()).CompareTo((this.lastOffset)));
+                result = ((int)(other.GetLastOffset()).CompareTo((this.lastOffset)));
             }
-            return cf;
+            return result;
         }
         public void AddChunk(
             byte kind, 
