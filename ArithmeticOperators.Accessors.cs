@@ -101,14 +101,13 @@ public partial class ArithmeticOperators
 			ilgenerator.Emit(OpCodes.Ldelema, this.array.GetType().GetElementType());
 			ilgenerator.Emit(OpCodes.Conv_U);
 			ilgenerator.Emit(OpCodes.Ret);
-			// Invoking through reflection boxes the result. The unbox to UIntPtr below relies on
-			// the dynamic method's declared return type.
-			object result = dynamicMethod.Invoke(null, new object[]
+			// Invoking through reflection boxes the result. The unbox to UIntPtr relies on the
+			// dynamic method's declared return type.
+			return (UIntPtr)dynamicMethod.Invoke(null, new object[]
 			{
 				this.array,
 				this.index
 			});
-			return (UIntPtr)result;
 		}
 	}
 
@@ -164,12 +163,11 @@ public partial class ArithmeticOperators
 		{
 			// Chooses the inner wrapper by process bitness, so the full pointer width is always
 			// kept.
-			while (IntPtr.Size == 4)
+			if (IntPtr.Size == 4)
 			{
 				return new ArithmeticOperators.Int32Value(value.ToInt32());
 			}
-			long longValue = value.ToInt64();
-			return new ArithmeticOperators.Int64Value(longValue);
+			return new ArithmeticOperators.Int64Value(value.ToInt64());
 		}
 
 		public override Type GetValueType()
@@ -285,18 +283,16 @@ public partial class ArithmeticOperators
 
 		private static ArithmeticOperators.IDynamicValue WrapNativeUInt(UIntPtr value)
 		{
-			while (IntPtr.Size == 4)
+			if (IntPtr.Size == 4)
 			{
 				// On 32-bit processes the unsigned value is held as a signed Int32 with the same
 				// bits. For example, 0xFFFFFFFF is held as -1, so AsInt32 and the signed
 				// conversions see it as negative.
-				int intValue = (int)value.ToUInt32();
-				return new ArithmeticOperators.Int32Value(intValue);
+				return new ArithmeticOperators.Int32Value((int)value.ToUInt32());
 			}
 			// The same bit-preserving cast on 64-bit processes. Values at or above 2^63 are held
 			// as negative longs.
-			long longValue = (long)value.ToUInt64();
-			return new ArithmeticOperators.Int64Value(longValue);
+			return new ArithmeticOperators.Int64Value((long)value.ToUInt64());
 		}
 
 		public NativeUIntAccessor(UIntPtr value)
@@ -416,7 +412,7 @@ public partial class ArithmeticOperators
 
 		public EnumAccessor(Enum value)
 		{
-			while (value == null)
+			if (value == null)
 			{
 				throw new ArgumentException();
 			}
@@ -479,7 +475,7 @@ public partial class ArithmeticOperators
 
 		public override void SetValue(object value)
 		{
-			while (value == null)
+			if (value == null)
 			{
 				throw new ArgumentException();
 			}
@@ -544,20 +540,18 @@ public partial class ArithmeticOperators
 			// Builds the IntPtr from the 64-bit value only on 64-bit processes. On 32-bit
 			// processes new IntPtr(long) would throw for values above Int32 range, so the 32-bit
 			// path uses AsInt32 instead.
-			while (IntPtr.Size != 4)
+			if (IntPtr.Size != 4)
 			{
-				long longValue = this.AsInt64();
-				return new IntPtr(longValue);
+				return new IntPtr(this.AsInt64());
 			}
 			return new IntPtr(this.AsInt32());
 		}
 
 		public override UIntPtr AsNativeUInt()
 		{
-			while (IntPtr.Size != 4)
+			if (IntPtr.Size != 4)
 			{
-				ulong ulongValue = this.AsUInt64();
-				return new UIntPtr(ulongValue);
+				return new UIntPtr(this.AsUInt64());
 			}
 			return new UIntPtr(this.AsUInt32());
 		}
@@ -595,11 +589,9 @@ public partial class ArithmeticOperators
 		{
 			// Only value types can be read back. For any other valueType, GetValue throws even
 			// when SetValue accepted the write.
-			while (this.valueType.IsValueType)
+			if (this.valueType.IsValueType)
 			{
-				IntPtr pointer = this.address;
-				Type type = this.valueType;
-				return Marshal.PtrToStructure(pointer, type);
+				return Marshal.PtrToStructure(this.address, this.valueType);
 			}
 			throw new InvalidOperationException();
 		}
@@ -655,23 +647,14 @@ public partial class ArithmeticOperators
 				Marshal.WriteInt64(this.address, (long)((ulong)value));
 				return;
 			case TypeCode.Single:
-			{
-				IntPtr pointer = this.address;
-				float singleValue = (float)value;
 				// The float's IEEE bits are reinterpreted as an Int32 so WriteInt32 stores them
 				// unchanged. For example, 1.0f is stored as 0x3F800000.
-				byte[] bytes = BitConverter.GetBytes(singleValue);
-				Marshal.WriteInt32(pointer, BitConverter.ToInt32(bytes, 0));
+				Marshal.WriteInt32(this.address, BitConverter.ToInt32(BitConverter.GetBytes((float)value), 0));
 				return;
-			}
 			case TypeCode.Double:
-			{
-				double doubleValue = (double)value;
 				// The same bit reinterpretation as for Single, using 8 bytes.
-				byte[] bytes2 = BitConverter.GetBytes(doubleValue);
-				Marshal.WriteInt64(this.address, BitConverter.ToInt64(bytes2, 0));
+				Marshal.WriteInt64(this.address, BitConverter.ToInt64(BitConverter.GetBytes((double)value), 0));
 				return;
-			}
 			}
 			throw new ArgumentException();
 		}
