@@ -43,9 +43,8 @@ public partial class ArithmeticOperators
 
         public override ushort AsUInt16()
         {
-            short result = Marshal.ReadInt16(this.address);
             // The cast keeps the bit pattern, so -1 reads as 65535.
-            return (ushort)result;
+            return (ushort)Marshal.ReadInt16(this.address);
         }
 
         public override uint AsUInt32()
@@ -62,15 +61,12 @@ public partial class ArithmeticOperators
         {
             // The four raw bytes are reread as an IEEE single in the machine's byte order, with no
             // numeric conversion.
-            int value = Marshal.ReadInt32(this.address);
-            byte[] bytes = BitConverter.GetBytes(value);
-            return BitConverter.ToSingle(bytes, 0);
+            return BitConverter.ToSingle(BitConverter.GetBytes(Marshal.ReadInt32(this.address)), 0);
         }
 
         public override double AsDouble()
         {
-            long value = Marshal.ReadInt64(this.address);
-            return BitConverter.ToDouble(BitConverter.GetBytes(value), 0);
+            return BitConverter.ToDouble(BitConverter.GetBytes(Marshal.ReadInt64(this.address)), 0);
         }
 
         public override IntPtr AsNativeInt()

@@ -8,42 +8,35 @@ public partial class ArithmeticOperators
     {
         public override byte ReadByte()
         {
-            byte value = Marshal.ReadByte(address);
-            return value;
+            return Marshal.ReadByte(address);
         }
         public override double ReadDouble()
         {
             // Reads the 8 raw bytes as an integer and reinterprets the bit pattern as a double;
             // there is no numeric conversion.
-            double value = BitConverter.ToDouble(BitConverter.GetBytes(Marshal.ReadInt64(this.address)), 0);
-            return value;
+            return BitConverter.ToDouble(BitConverter.GetBytes(Marshal.ReadInt64(this.address)), 0);
         }
         public override float ReadSingle()
         {
             // Same bit reinterpretation as ReadDouble, using 4 bytes.
-            float value = BitConverter.ToSingle(BitConverter.GetBytes(Marshal.ReadInt32(this.address)), 0);
-            return value;
+            return BitConverter.ToSingle(BitConverter.GetBytes(Marshal.ReadInt32(this.address)), 0);
         }
         public override uint ReadUInt32()
         {
-            uint value = (uint)Marshal.ReadInt32(address);
-            return value;
+            return (uint)Marshal.ReadInt32(address);
         }
         public override ulong ReadUInt64()
         {
-            ulong value = (ulong)Marshal.ReadInt64(address);
-            return value;
+            return (ulong)Marshal.ReadInt64(address);
         }
         public override ushort ReadUInt16()
         {
-            ushort value = (ushort)Marshal.ReadInt16(address);
-            return value;
+            return (ushort)Marshal.ReadInt16(address);
         }
         public override char ReadChar()
         {
             // Reads a 2-byte UTF-16 code unit; no encoding is applied.
-            char value = (char)Marshal.ReadInt16(address);
-            return value;
+            return (char)Marshal.ReadInt16(address);
         }
         public override IntPtr ReadIntPtr()
         {
@@ -53,7 +46,7 @@ public partial class ArithmeticOperators
             if (IntPtr.Size != 4) {
                 value = Marshal.ReadInt64(this.address);
             } else {
-                value = Convert.ToInt64(Marshal.ReadInt32(this.address));
+                value = Marshal.ReadInt32(this.address);
             }
             return new IntPtr(value);
         }
@@ -103,10 +96,10 @@ public partial class ArithmeticOperators
                 return 1;
             }
             result = this.firstOffset.CompareTo(other.GetFirstOffset());
-            if ((result == 0)) {
+            if (result == 0) {
                 // Reversed comparison: other's last offset against this one's, so a table ending
                 // later compares as smaller.
-                result = ((int)(other.GetLastOffset()).CompareTo((this.lastOffset)));
+                result = other.GetLastOffset().CompareTo(this.lastOffset);
             }
             return result;
         }
@@ -114,7 +107,7 @@ public partial class ArithmeticOperators
             byte kind, 
             int offset, 
             int length) {
-            (this.chunks).Add((new Chunk(kind, offset, length)));
+            this.chunks.Add(new Chunk(kind, offset, length));
         }
     }
     internal delegate void WorkCallback();
